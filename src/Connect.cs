@@ -390,7 +390,9 @@ namespace FMOfficeAddIn
                                 control.Execute();
                             }
                         }
-                        if (book.Saved)
+                        // A new workbook reports Saved until it is edited, so an empty Path also
+                        // means the save was cancelled and there is no file to send.
+                        if (book.Saved && book.Path.Length > 0)
                         {
                             filename = book.FullName;
                         }
@@ -465,14 +467,17 @@ namespace FMOfficeAddIn
                 fullPath = FoxmailPath.Substring(1, FoxmailPath.Length - 2);
                 try
                 {
-                    System.Diagnostics.Process process = new System.Diagnostics.Process();
-                    process.StartInfo.FileName = fullPath;
-                    process.StartInfo.Arguments = arguments;
-                    process.StartInfo.UseShellExecute = true;
-                    process.Start();
-                    // This waits at most 500 ms so the host UI is not blocked. The launch is not
-                    // confirmed beyond Start succeeding.
-                    process.WaitForExit(500);
+                    // The Process object holds a handle, released once the wait is over.
+                    using (System.Diagnostics.Process process = new System.Diagnostics.Process())
+                    {
+                        process.StartInfo.FileName = fullPath;
+                        process.StartInfo.Arguments = arguments;
+                        process.StartInfo.UseShellExecute = true;
+                        process.Start();
+                        // This waits at most 500 ms so the host UI is not blocked. The launch is not
+                        // confirmed beyond Start succeeding.
+                        process.WaitForExit(500);
+                    }
                 }
                 catch (Exception Ex0)
                 {
@@ -593,30 +598,33 @@ namespace FMOfficeAddIn
         {
             // The open command of the Foxmail URL/class handler is used to locate the client
             // executable.
-            RegistryKey foxmailRegKey = Registry.ClassesRoot.OpenSubKey("Foxmail\\shell\\open\\command", false);
-            if (foxmailRegKey == null)
+            // The key is closed on every way out, a throw included.
+            using (RegistryKey foxmailRegKey = Registry.ClassesRoot.OpenSubKey("Foxmail\\shell\\open\\command", false))
             {
-                throw new Exception(this.NotInstallMsg);
-            }
-            else
-            {
-                // Only the first value under the command key is read. If the key has no values,
-                // the [0] index throws, and the constructor then treats Foxmail as not installed.
-                string valueName = foxmailRegKey.GetValueNames()[0];
-                string foxmailPath = foxmailRegKey.GetValue(valueName).ToString();
-                // This keeps the span from the first quote through the last quote, quotes
-                // included. If there are no quotes, first is -1 and last is 0, so Substring throws
-                // and the install is treated as missing.
-                int first = foxmailPath.IndexOf("\"");
-                int last = foxmailPath.LastIndexOf("\"") + 1;
-                this.FoxmailPath = foxmailPath.Substring(first, last - first);
-                // "Foxmail.exe" is 11 characters and the stored path still ends with a closing
-                // quote, so a path that really ends in the executable has the match start at
-                // Length - 12. For example, "\"C:\\F\\Foxmail.exe\"" has length 18, and the match
-                // starts at 6.
-                if (this.FoxmailPath.LastIndexOf("Foxmail.exe") != this.FoxmailPath.Length - 12)
+                if (foxmailRegKey == null)
                 {
                     throw new Exception(this.NotInstallMsg);
+                }
+                else
+                {
+                    // Only the first value under the command key is read. If the key has no values,
+                    // the [0] index throws, and the constructor then treats Foxmail as not installed.
+                    string valueName = foxmailRegKey.GetValueNames()[0];
+                    string foxmailPath = foxmailRegKey.GetValue(valueName).ToString();
+                    // This keeps the span from the first quote through the last quote, quotes
+                    // included. If there are no quotes, first is -1 and last is 0, so Substring throws
+                    // and the install is treated as missing.
+                    int first = foxmailPath.IndexOf("\"");
+                    int last = foxmailPath.LastIndexOf("\"") + 1;
+                    this.FoxmailPath = foxmailPath.Substring(first, last - first);
+                    // "Foxmail.exe" is 11 characters and the stored path still ends with a closing
+                    // quote, so a path that really ends in the executable has the match start at
+                    // Length - 12. For example, "\"C:\\F\\Foxmail.exe\"" has length 18, and the match
+                    // starts at 6.
+                    if (this.FoxmailPath.LastIndexOf("Foxmail.exe") != this.FoxmailPath.Length - 12)
+                    {
+                        throw new Exception(this.NotInstallMsg);
+                    }
                 }
             }
         }
