@@ -30,7 +30,7 @@ namespace FMOfficeAddIn
 
         string m_FoxmailPath;
         bool m_isInstall;
-        bool m_bFlag = false;
+        bool m_bPptDeactivated = false;
 
         public Connect()
         {
@@ -242,11 +242,11 @@ namespace FMOfficeAddIn
             }
         }
 
-        private void CheckDirectory(string filePath)
+        private void CheckDirectory(string directoryPath)
         {
-            if (!Directory.Exists(filePath))
+            if (!Directory.Exists(directoryPath))
             {
-                Directory.CreateDirectory(filePath);
+                Directory.CreateDirectory(directoryPath);
             }
         }
 
@@ -320,27 +320,27 @@ namespace FMOfficeAddIn
             this.ButtonDisable();
             // The flag marks that the presentation window was deactivated. The next selection
             // change then enables the button again, in case no activate event arrives.
-            m_bFlag = true;
+            m_bPptDeactivated = true;
         }
 
         private void PPT_OnActivate(PowerPoint.Presentation ppt, PowerPoint.DocumentWindow win)
         {
             this.ButtonEnable();
-            m_bFlag = false;
+            m_bPptDeactivated = false;
         }
 
         private void PPT_OnChange(PowerPoint.Selection sel)
         {
-            if (m_bFlag)
+            if (m_bPptDeactivated)
             {
                 this.ButtonEnable();
-                m_bFlag = false;
+                m_bPptDeactivated = false;
             }
         }
         #endregion
 
         #region Button Response
-        private void ButtonOnClick(CommandBarButton sender, ref bool bFlag)
+        private void ButtonOnClick(CommandBarButton sender, ref bool cancelDefault)
         {
             try
             {
@@ -416,29 +416,29 @@ namespace FMOfficeAddIn
                         string tempPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Temp\\";
                         CheckDirectory(tempPath);
 
-                        string temFile = tempPath;
+                        string tempFile = tempPath;
 
                         if (ppt.Path.Length > 0)
                         {
-                            temFile += ppt.Name;
+                            tempFile += ppt.Name;
                         }
                         else
                         {
                             if (m_PowerPoint.Version == "11.0")
                             {
-                                temFile += ppt.Name + ".ppt";
+                                tempFile += ppt.Name + ".ppt";
                             }
                             else
                             {
-                                temFile += ppt.Name + ".pptx";
+                                tempFile += ppt.Name + ".pptx";
                             }
                         }
 
                         // An existing copy with the same name in Temp is overwritten, and the path
                         // is recorded so that CleanCopyFile removes it later.
-                        ppt.SaveCopyAs(temFile, PowerPoint.PpSaveAsFileType.ppSaveAsDefault, Microsoft.Office.Core.MsoTriState.msoCTrue);
-                        filename = temFile;
-                        m_fileList.Add(temFile);
+                        ppt.SaveCopyAs(tempFile, PowerPoint.PpSaveAsFileType.ppSaveAsDefault, Microsoft.Office.Core.MsoTriState.msoCTrue);
+                        filename = tempFile;
+                        m_fileList.Add(tempFile);
                     }
                 }
                 this.SendFileAsAttachment(filename);
@@ -610,13 +610,13 @@ namespace FMOfficeAddIn
                     // Only the first value under the command key is read. If the key has no values,
                     // the [0] index throws, and the constructor then treats Foxmail as not installed.
                     string valueName = foxmailRegKey.GetValueNames()[0];
-                    string foxmailPath = foxmailRegKey.GetValue(valueName).ToString();
+                    string openCommand = foxmailRegKey.GetValue(valueName).ToString();
                     // This keeps the span from the first quote through the last quote, quotes
                     // included. If there are no quotes, first is -1 and last is 0, so Substring throws
                     // and the install is treated as missing.
-                    int first = foxmailPath.IndexOf("\"");
-                    int last = foxmailPath.LastIndexOf("\"") + 1;
-                    this.FoxmailPath = foxmailPath.Substring(first, last - first);
+                    int first = openCommand.IndexOf("\"");
+                    int last = openCommand.LastIndexOf("\"") + 1;
+                    this.FoxmailPath = openCommand.Substring(first, last - first);
                     // "Foxmail.exe" is 11 characters and the stored path still ends with a closing
                     // quote, so a path that really ends in the executable has the match start at
                     // Length - 12. For example, "\"C:\\F\\Foxmail.exe\"" has length 18, and the match
