@@ -64,10 +64,8 @@ namespace FMOfficeAddIn
             // is removed at shutdown. Later versions keep it on a bar of their own.
             if (Version == "11.0")
             {
-                CommandBars _CmdBars = this.CommandBars;
-                CommandBar cmdBar_Std = null;
+                CommandBar cmdBar_Std = this.CommandBars["Standard"];
                 CommandBarButton cmdBtn = null;
-                cmdBar_Std = _CmdBars["Standard"];
                 try
                 {
                     // Indexing Controls by a caption that is not present throws, so a missing
@@ -155,8 +153,7 @@ namespace FMOfficeAddIn
                 {
                     try
                     {
-                        Microsoft.Office.Core.CommandBars _CmdBars = m_Word.ActiveWindow.Application.CommandBars;
-                        return _CmdBars;
+                        return m_Word.ActiveWindow.Application.CommandBars;
                     }
                     catch
                     {
@@ -169,8 +166,7 @@ namespace FMOfficeAddIn
                 {
                     try
                     {
-                        Microsoft.Office.Core.CommandBars _CmdBars = m_Excel.ActiveWindow.Application.CommandBars;
-                        return _CmdBars;
+                        return m_Excel.ActiveWindow.Application.CommandBars;
                     }
                     catch
                     {
@@ -181,8 +177,7 @@ namespace FMOfficeAddIn
                 {
                     try
                     {
-                        Microsoft.Office.Core.CommandBars _CmdBars = m_PowerPoint.ActiveWindow.Application.CommandBars;
-                        return _CmdBars;
+                        return m_PowerPoint.ActiveWindow.Application.CommandBars;
                     }
                     catch
                     {
@@ -271,13 +266,11 @@ namespace FMOfficeAddIn
         {
             if (Version == "11.0")
             {
-                CommandBars _CmdBars = this.CommandBars;
-                _CmdBars["Standard"].Controls[this.ButtonName].Enabled = true;
+                this.CommandBars["Standard"].Controls[this.ButtonName].Enabled = true;
             }
             else
             {
-                CommandBars _CmdBars = this.CommandBars;
-                _CmdBars[this.CmdBarName].Controls[this.ButtonName].Enabled = true;
+                this.CommandBars[this.CmdBarName].Controls[this.ButtonName].Enabled = true;
             }
         }
 
@@ -285,13 +278,11 @@ namespace FMOfficeAddIn
         {
             if (Version == "11.0")
             {
-                CommandBars _CmdBars = this.CommandBars;
-                _CmdBars["Standard"].Controls[this.ButtonName].Enabled = false;
+                this.CommandBars["Standard"].Controls[this.ButtonName].Enabled = false;
             }
             else
             {
-                CommandBars _CmdBars = this.CommandBars;
-                _CmdBars[this.CmdBarName].Controls[this.ButtonName].Enabled = false;
+                this.CommandBars[this.CmdBarName].Controls[this.ButtonName].Enabled = false;
             }
         }
 
