@@ -98,7 +98,7 @@ namespace FMOfficeAddIn
             catch { }
         }
 
-        #region private propertes
+        #region private properties
         private string Version
         {
             get
